@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class GameVar
+{
+    public static float blockMoveTime = 0.2f;
+}
