@@ -25,7 +25,7 @@ public class Character : MovableObject
             return;
 
         // 게임이 Playing 상태가 아니면 입력 방지
-        if (GameManager.Instance == null || GameManager.Instance.CurrentState != GameState.Playing)
+        if (GameManager.Instance == null || GameManager.Instance.CurrentState != GameManager.GameState.Playing)
             return;
 
         if (CodeExecutionEngine.Instance.runLogic == true) return;
@@ -275,7 +275,7 @@ public class Character : MovableObject
 
             // 2. NPC 아이템 적용 시도
             NPC npc = GetNPCAtPosition(checkPos);
-            if (npc != null && npc.Type == NPC.NPCType.WhileStatement)
+            if (npc != null && npc.Type == NPC.NPCType.None)
             {
                 if (ItemManager.Instance != null && ItemManager.Instance.HasItems())
                 {

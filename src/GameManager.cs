@@ -83,14 +83,14 @@ public class GameManager : MonoBehaviour
             Destroy(player.gameObject);
         }
 
-        GameObject go = Instantiate(characterPrefab, transform);
+        GameObject go = Instantiate(characterPrefab, GridManager.Instance.GridToWorld(gridPos), Quaternion.identity, transform);
         player = go.GetComponent<Character>();
         player.SyncPositionToGrid();
     }
 
     public void SpawnBox(Vector2Int gridPos)
     {
-        GameObject go = Instantiate(boxPrefab, transform);
+        GameObject go = Instantiate(boxPrefab, GridManager.Instance.GridToWorld(gridPos), Quaternion.identity, transform);
         Box box = go.GetComponent<Box>();
         box.SyncPositionToGrid();
         boxes.Add(box);

@@ -56,7 +56,7 @@ public class Item : MonoBehaviour
     {
         if (Application.isPlaying && GridManager.Instance != null)
         {
-            Gizmos.color = itemType == ItemType.Gear ? Color.blue : Color.magenta;
+            Gizmos.color = itemType == ItemType.IfStatement ? Color.blue : Color.magenta;
             Vector3 worldPos = GridManager.Instance.GridToWorld(GridPosition);
             Gizmos.DrawWireSphere(worldPos, 0.3f);
         }

@@ -35,7 +35,7 @@ public class LevelData : ScriptableObject
         int maxWidth = 0;
         foreach (string line in lines)
         {
-            maxWidth = Mathf.Max(maxWidth, line.Length);
+            maxWidth = Mathf.Max(maxWidth, line.Trim().Length);
         }
         return maxWidth;
     }

@@ -82,6 +82,7 @@ public abstract class MovableObject : MonoBehaviour
 
             // 월드 좌표도 그리드 중심에 맞춤
             transform.position = GridManager.Instance.GridToWorld(GridPosition);
+            OriginalPos = GridPosition;
 
             Debug.Log($"좌표 동기화 완료: {GridPosition}");
         }

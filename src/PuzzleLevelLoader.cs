@@ -94,7 +94,7 @@ public class PuzzleLevelLoader : MonoBehaviour
             return;
         }
 
-        GameObject runButtonObj = Instantiate(runButtonPrefab, transform);
+        GameObject runButtonObj = Instantiate(runButtonPrefab, GridManager.Instance.GridToWorld(position), Quaternion.identity, transform);
 
         // RunButton 컴포넌트 초기화
         RunButton runButton = runButtonObj.GetComponent<RunButton>();
@@ -140,7 +140,7 @@ public class PuzzleLevelLoader : MonoBehaviour
             return;
         }
 
-        GameObject playerObj = Instantiate(playerPrefab, transform);
+        GameObject playerObj = Instantiate(playerPrefab, GridManager.Instance.GridToWorld(position), Quaternion.identity, transform);
         Character playerChar = playerObj.GetComponent<Character>();
         
         if (playerChar != null)
@@ -168,7 +168,7 @@ public class PuzzleLevelLoader : MonoBehaviour
             }
 
             // Spawning
-            GameObject blockObj = Instantiate(prefabToSpawn, transform);
+            GameObject blockObj = Instantiate(prefabToSpawn, GridManager.Instance.GridToWorld(blockData.position), Quaternion.identity, transform);
             
             // Getting Component and Initializing
             Block blockComp = blockObj.GetComponent<Block>();
@@ -182,6 +182,8 @@ public class PuzzleLevelLoader : MonoBehaviour
                 }
                 else if (blockComp is ConveyorBelt conveyorBelt)
                 {
+                    conveyorBelt.Direction = blockData.conveyorDirection;
+                    conveyorBelt.Length = blockData.conveyorLength;
                     conveyorBelts[blockData.position] = conveyorBelt;
                 }
                 else if (blockComp is CodeBlock codeBlock)
@@ -206,7 +208,7 @@ public class PuzzleLevelLoader : MonoBehaviour
     {
         foreach (var itemData in itemsData)
         {
-            GameObject prefabToSpawn = itemData.itemType == PuzzleLevelData.ItemPlacementData.ItemType.If 
+            GameObject prefabToSpawn = itemData.itemType == ItemType.IfStatement 
                 ? ifItemPrefab 
                 : forItemPrefab;
 
@@ -216,7 +218,7 @@ public class PuzzleLevelLoader : MonoBehaviour
                 continue;
             }
 
-            GameObject itemObj = Instantiate(prefabToSpawn, transform);
+            GameObject itemObj = Instantiate(prefabToSpawn, GridManager.Instance.GridToWorld(itemData.position), Quaternion.identity, transform);
             Item itemComp = itemObj.GetComponent<Item>();
             
             if (itemComp != null)
@@ -242,7 +244,7 @@ public class PuzzleLevelLoader : MonoBehaviour
                 continue;
             }
 
-            GameObject npcObj = Instantiate(npcPrefab, transform);
+            GameObject npcObj = Instantiate(npcPrefab, GridManager.Instance.GridToWorld(npcData.position), Quaternion.identity, transform);
             NPC npcComp = npcObj.GetComponent<NPC>();
             
             if (npcComp != null)

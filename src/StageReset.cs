@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class StageReset : MonoBehaviour
+{
+    public bool isRun;
+}
