@@ -10,7 +10,7 @@ using System.Text.RegularExpressions;
 
 namespace UnityEngine
 {
-    public enum FindObjectsSortMode { None, InstanceID }
+    public enum FindObjectsSortMode { None }
 
     public class Object
     {
@@ -28,7 +28,6 @@ namespace UnityEngine
         public static bool operator !=(Object a, Object b) => !(a == b);
         public override bool Equals(object other) => other is Object o ? this == o : other is null && this == null;
         public override int GetHashCode() => System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(this);
-        public override string ToString() => $"{name} ({GetType().Name})";
 
         public static T Instantiate<T>(T original, Transform parent) where T : Object =>
             Engine.Clone(original, parent, null, null);
@@ -211,7 +210,7 @@ namespace UnityEngine
         public static float deltaTime => Engine.Step;
     }
 
-    public enum LogType { Error, Assert, Warning, Log, Exception }
+    public enum LogType { Error, Warning, Log, Exception }
 
     public static class Application
     {

@@ -12,7 +12,6 @@ namespace UnityEngine
         public static implicit operator Vector3(Vector2 v) => new Vector3(v.x, v.y, 0);
         public static implicit operator Vector4(Vector2 v) => new Vector4(v.x, v.y, 0, 0);
         public static implicit operator Vector2(Vector4 v) => new Vector2(v.x, v.y);
-        public override string ToString() => Format.Of(x, y);
     }
 
     public struct Vector2Int : IEquatable<Vector2Int>
@@ -49,7 +48,8 @@ namespace UnityEngine
         public static Vector3 Lerp(Vector3 a, Vector3 b, float t) => a + (b - a) * Mathf.Clamp(t, 0f, 1f);
         public override bool Equals(object obj) => obj is Vector3 v && this == v;
         public override int GetHashCode() => HashCode.Combine(x, y, z);
-        public override string ToString() => Format.Of(x, y, z);
+        public override string ToString() =>
+            string.Format(CultureInfo.InvariantCulture, "({0:F2}, {1:F2}, {2:F2})", x, y, z);
     }
 
     public struct Vector3Int
@@ -63,7 +63,6 @@ namespace UnityEngine
     {
         public float x, y, z, w;
         public Vector4(float x, float y, float z, float w) { this.x = x; this.y = y; this.z = z; this.w = w; }
-        public override string ToString() => Format.Of(x, y, z, w);
     }
 
     public struct Quaternion
@@ -85,8 +84,6 @@ namespace UnityEngine
         internal static Quaternion Rotate(Quaternion a, Quaternion b) => new Quaternion(
             a.w * b.x + a.x * b.w + a.y * b.z - a.z * b.y, a.w * b.y + a.y * b.w + a.z * b.x - a.x * b.z,
             a.w * b.z + a.z * b.w + a.x * b.y - a.y * b.x, a.w * b.w - a.x * b.x - a.y * b.y - a.z * b.z);
-
-        public override string ToString() => Format.Of(x, y, z, w);
     }
 
     public struct Color
@@ -100,7 +97,6 @@ namespace UnityEngine
         public static Color yellow => new Color(1, 0.92156863f, 0.015686275f);
         public static Color cyan => new Color(0, 1, 1);
         public static Color magenta => new Color(1, 0, 1);
-        public override string ToString() => "RGBA" + Format.Of(r, g, b, a);
     }
 
     public struct Bounds
@@ -116,11 +112,5 @@ namespace UnityEngine
         public static int Max(int a, int b) => Math.Max(a, b);
         public static float Abs(float v) => Math.Abs(v);
         public static int Abs(int v) => Math.Abs(v);
-    }
-
-    static class Format
-    {
-        public static string Of(params float[] v) =>
-            "(" + string.Join(", ", Array.ConvertAll(v, f => f.ToString("F2", CultureInfo.InvariantCulture))) + ")";
     }
 }

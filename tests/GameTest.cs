@@ -94,16 +94,6 @@ public abstract class GameTest : IDisposable
         if (item.HasValue) NpcAt(2, 2).ApplyItem(item.Value);
     }
 
-    /// <summary>A belt B (1,3) with <paramref name="row"/> on it, run once by an if code block (2,2) holding true.</summary>
-    protected static ConveyorBelt Belt(string row)
-    {
-        PuzzleLevelData level = Levels.Puzzle("Belt", "#######", row, "#.CT..#", "#.N...#", "#######");
-        Levels.Link(level, Cell(2, 2), conveyor: Cell(1, 3));
-        Play(level);
-        NpcAt(2, 1).ApplyItem(ItemType.IfStatement);
-        return (ConveyorBelt)BlockAt(1, 3);
-    }
-
     protected static bool DoorOpen => !UnityEngine.Object.FindObjectsByType<DoorBlock>(FindObjectsSortMode.None).Any();
     protected static Vector2Int Carried => UnityEngine.Object.FindAnyObjectByType<HeavyBlock>().GridPosition;
 }

@@ -203,11 +203,18 @@ public class JobTests : GameTest
     [Fact]
     public void ConveyorCarriesBlocksAndCharacters()
     {
-        ConveyorBelt belt = Belt("#B@H..#");
+        PuzzleLevelData level = Levels.Puzzle("Up", "######", "#....#", "#H...#", "#@.CT#", "#B.N.#", "######");
+        Levels.Block(level, Cell(1, 1)).conveyorDirection = Vector2Int.up;
+        Levels.Block(level, Cell(1, 1)).conveyorLength = 2;
+        Levels.Link(level, Cell(3, 2), conveyor: Cell(1, 1));
+        Play(level);
+        NpcAt(3, 1).ApplyItem(ItemType.IfStatement);
+
         Click("RUN");
-        Assert.Equal(Cell(3, 3), Player.GridPosition);
-        Assert.Equal(Cell(4, 3), Carried);
-        Assert.True(Field<Material>(belt, "beltMaterial").GetVector("_ScrollOffset").x < 0);
+
+        Assert.Equal(Cell(1, 3), Player.GridPosition);
+        Assert.Equal(Cell(1, 4), Carried);
+        Assert.True(Field<Material>(BlockAt(1, 1), "beltMaterial").GetVector("_ScrollOffset").y < 0);
     }
 
     [Fact]
@@ -239,21 +246,24 @@ public class JobTests : GameTest
     [Fact]
     public void SetDefaultReturnsPiecesToTheirStart()
     {
-        Play(Levels.Puzzle("Default", "#######", "#?@1..#", "#######"));
+        Play(Levels.Puzzle("Default", "#######", "#?@1.D#", "#######"));
         Item item = ItemManager.Instance.GetItemAtPosition(Cell(1, 1));
-        Block block = BlockAt(3, 1);
+        Block block = BlockAt(3, 1), door = BlockAt(5, 1);
+        ((DoorBlock)door).Open();
         Keys("space d");
         Assert.Equal(Cell(4, 1), block.GridPosition);
 
         block.SetDefault();
         Player.SetDefault();
         item.SetDefault();
+        door.SetDefault();
 
         Assert.Equal(block, BlockAt(3, 1));
         Assert.Equal(Cell(3, 1), block.GridPosition);
         Assert.Equal(Cell(2, 1), Player.GridPosition);
         Assert.Equal(Player, MoveableObjManager.Instance.GetObjAtPosition(Cell(2, 1)));
         Assert.True(item.gameObject.activeSelf);
+        Assert.True(door.gameObject.activeSelf);
     }
 
     [Fact]

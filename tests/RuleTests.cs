@@ -110,8 +110,11 @@ public class RuleTests : GameTest
     [Fact]
     public void RepeatingBeltWrapsToItsFirstCell()
     {
-        ConveyorBelt belt = Belt("#B..H.#");
-        Host.Set(belt, "isReapeat", true);
+        PuzzleLevelData level = Levels.Puzzle("Wrap", "#######", "#B..H.#", "#.CT..#", "#.N...#", "#######");
+        Levels.Link(level, Cell(2, 2), conveyor: Cell(1, 3));
+        Play(level);
+        NpcAt(2, 1).ApplyItem(ItemType.IfStatement);
+        Host.Set(BlockAt(1, 3), "isReapeat", true);
         Click("RUN");
         Assert.Equal(Cell(2, 3), Carried);
         Assert.IsType<HeavyBlock>(BlockAt(2, 3));
