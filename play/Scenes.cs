@@ -61,16 +61,17 @@ public static class Scenes
         new GameObject("ItemManager").AddComponent<ItemManager>();
         new GameObject("CodeExecutionEngine").AddComponent<CodeExecutionEngine>();
         new GameObject("Main Camera").AddComponent<CameraFollow>();
-        var gameManager = new GameObject("GameManager");
-        UI(gameManager);
-        gameManager.AddComponent<GameManager>();
-        Host.Set(gameManager.GetComponent<GameManager>(), "bgmClip", Host.Asset<AudioClip>("BGM"));
+        // The UI before the GameManager: its Start listens before the level's first character switch.
+        var gameObject = new GameObject("GameManager");
+        UI(gameObject);
+        var gameManager = gameObject.AddComponent<GameManager>();
         GameObject player = Piece("Player", "@", 3, typeof(Character), typeof(BoxCollider2D));
-        Host.Set(gameManager.GetComponent<GameManager>(), "characterPrefab", player);
-        Host.Set(gameManager.GetComponent<GameManager>(), "boxPrefab", Piece("Box", "$", 2, typeof(Box)));
-        Host.Set(gameManager.GetComponent<GameManager>(), "currentLevelData", sokoban);
-        Host.Set(gameManager.GetComponent<GameManager>(), "currentPuzzleLevelData", puzzle);
-        Host.Set(gameManager.GetComponent<GameManager>(), "puzzleLevelLoader", Loader(player));
+        Host.Set(gameManager, "bgmClip", Host.Asset<AudioClip>("BGM"));
+        Host.Set(gameManager, "characterPrefab", player);
+        Host.Set(gameManager, "boxPrefab", Piece("Box", "$", 2, typeof(Box)));
+        Host.Set(gameManager, "currentLevelData", sokoban);
+        Host.Set(gameManager, "currentPuzzleLevelData", puzzle);
+        Host.Set(gameManager, "puzzleLevelLoader", Loader(player));
 
         if (puzzle != null && portal.HasValue)
         {

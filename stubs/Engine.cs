@@ -38,8 +38,6 @@ namespace UnityEngine
         public static void Destroy(Object obj)
         {
             if (obj is GameObject go) Engine.DestroyTree(go);
-            else if (obj is Component c) { c.destroyed = true; c.gameObject.components.Remove(c); }
-            else if (obj != null) obj.destroyed = true;
         }
 
         public static void DontDestroyOnLoad(Object target)
@@ -121,7 +119,7 @@ namespace UnityEngine
             set => localPos = parentTransform == null ? value : value - parentTransform.position;
         }
 
-        public Transform root => parentTransform == null ? this : parentTransform.root;
+        internal Transform root => parentTransform == null ? this : parentTransform.root;
 
         // Unity's parent setter keeps the world position; a child of a prefab is part of that asset.
         public Transform parent
@@ -377,17 +375,14 @@ namespace UnityEngine
         {
             Application.isPlaying = true;
             frame++;
-            List<MonoBehaviour> live;
-            do
-            {
-                live = Behaviours();
-                foreach (MonoBehaviour b in live.Where(b => !b.started))
+            List<MonoBehaviour> pending;
+            while ((pending = Behaviours().Where(b => !b.started).ToList()).Count > 0)
+                foreach (MonoBehaviour b in pending)
                 {
-                    if (!IsLive(b)) continue;
+                    if (!IsLive(b) || b.started) continue;
                     b.started = true;
                     Send(b, "Start");
                 }
-            } while (Behaviours().Any(b => !b.started));
 
             Triggers();
             foreach (MonoBehaviour b in Behaviours()) if (IsLive(b) && b.started) Send(b, "Update");

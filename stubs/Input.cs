@@ -1,6 +1,7 @@
 // Stand-in for Unity's Input System package (UnityEngine.InputSystem.Keyboard) and the legacy
 // UnityEngine.Input.GetKeyDown: keys pressed and released by the host, read by the scripts each frame.
 using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine.InputSystem
 {
@@ -16,44 +17,38 @@ namespace UnityEngine.InputSystem
     {
         public static Keyboard current { get; } = new Keyboard();
 
-        internal readonly Dictionary<string, KeyControl> keys = new Dictionary<string, KeyControl>();
+        internal readonly Dictionary<string, KeyControl> keys =
+            "w a s d r space up down left right 0 1 2 3 4 5 6 7 8 9".Split(' ').ToDictionary(name => name, name => new KeyControl());
 
-        KeyControl Key(string name) => keys.TryGetValue(name, out KeyControl k) ? k : keys[name] = new KeyControl();
-
-        public KeyControl wKey => Key("w");
-        public KeyControl aKey => Key("a");
-        public KeyControl sKey => Key("s");
-        public KeyControl dKey => Key("d");
-        public KeyControl rKey => Key("r");
-        public KeyControl spaceKey => Key("space");
-        public KeyControl upArrowKey => Key("up");
-        public KeyControl downArrowKey => Key("down");
-        public KeyControl leftArrowKey => Key("left");
-        public KeyControl rightArrowKey => Key("right");
-        public KeyControl digit0Key => Key("0");
-        public KeyControl digit1Key => Key("1");
-        public KeyControl digit2Key => Key("2");
-        public KeyControl digit3Key => Key("3");
-        public KeyControl digit4Key => Key("4");
-        public KeyControl digit5Key => Key("5");
-        public KeyControl digit6Key => Key("6");
-        public KeyControl digit7Key => Key("7");
-        public KeyControl digit8Key => Key("8");
-        public KeyControl digit9Key => Key("9");
+        public KeyControl wKey => keys["w"];
+        public KeyControl aKey => keys["a"];
+        public KeyControl sKey => keys["s"];
+        public KeyControl dKey => keys["d"];
+        public KeyControl rKey => keys["r"];
+        public KeyControl spaceKey => keys["space"];
+        public KeyControl upArrowKey => keys["up"];
+        public KeyControl downArrowKey => keys["down"];
+        public KeyControl leftArrowKey => keys["left"];
+        public KeyControl rightArrowKey => keys["right"];
+        public KeyControl digit0Key => keys["0"];
+        public KeyControl digit1Key => keys["1"];
+        public KeyControl digit2Key => keys["2"];
+        public KeyControl digit3Key => keys["3"];
+        public KeyControl digit4Key => keys["4"];
+        public KeyControl digit5Key => keys["5"];
+        public KeyControl digit6Key => keys["6"];
+        public KeyControl digit7Key => keys["7"];
+        public KeyControl digit8Key => keys["8"];
+        public KeyControl digit9Key => keys["9"];
 
         // Host side: a key held from the next frame on, until released.
         internal bool Set(string name, bool pressed)
         {
-            if (!keys.ContainsKey(name) && typeof(Keyboard).GetProperty(KeyProperty(name)) == null) return false;
-            KeyControl key = Key(name);
+            if (!keys.TryGetValue(name, out KeyControl key)) return false;
             if (pressed && !key.isPressed) key.pressedFrame = Engine.frame + 1;
             key.isPressed = pressed;
             return true;
         }
-
-        static string KeyProperty(string name) =>
-            name.Length == 1 && char.IsDigit(name[0]) ? $"digit{name}Key" : name.Length == 1 ? $"{name}Key" :
-            name == "space" ? "spaceKey" : $"{name}ArrowKey";
     }
 }
 
@@ -64,7 +59,7 @@ namespace UnityEngine
     public static class Input
     {
         public static bool GetKeyDown(KeyCode key) =>
-            InputSystem.Keyboard.current.keys.TryGetValue(key.ToString().ToLowerInvariant(), out var k) && k.wasPressedThisFrame;
+            InputSystem.Keyboard.current.keys[key.ToString().ToLowerInvariant()].wasPressedThisFrame;
     }
 }
 
