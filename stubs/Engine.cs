@@ -178,9 +178,9 @@ namespace UnityEngine
             while (!done)
             {
                 if (owner == null || !owner.gameObject.activeInHierarchy) { done = true; return; }
-                if (waitingOn is Coroutine other && !other.done) return;
-                if (waitingOn is WaitForSeconds && Time.time < resumeTime - 1e-5f) return;
-                if (!(waitingOn is Coroutine) && !(waitingOn is WaitForSeconds) && Engine.frame < resumeFrame) return;
+                if (waitingOn is Coroutine other) { if (!other.done) return; }
+                else if (waitingOn is WaitForSeconds) { if (Time.time < resumeTime - 1e-5f) return; }
+                else if (Engine.frame < resumeFrame) return;
                 waitingOn = null;
 
                 IEnumerator top = stack.Peek();
