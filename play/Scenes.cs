@@ -75,7 +75,7 @@ public static class Scenes
 
         if (puzzle != null && portal.HasValue)
         {
-            GameObject gate = Dress(new GameObject("Portal"), "O", 1);
+            GameObject gate = Dress(new GameObject("Portal"), "O", 1).gameObject;
             gate.transform.position = new Vector3(portal.Value.x + 0.5f, portal.Value.y + 0.5f, 0);
             var potal = gate.AddComponent<StagePotal>();
             potal.characterPos = puzzle.PlayerStartPosition;
@@ -188,24 +188,22 @@ public static class Scenes
 
     /// <summary>A prefab with its sprite and the given components.</summary>
     static GameObject Piece(string name, string art, int order, params Type[] components) =>
-        Dress(Host.Prefab(name, components), art, order);
+        Dress(Host.Prefab(name, components), art, order).gameObject;
 
-    static GameObject Dress(GameObject go, string art, int order)
+    /// <summary>A sprite on the object; no art leaves the sprite to its script.</summary>
+    static SpriteRenderer Dress(GameObject go, string art, int order)
     {
         var renderer = go.AddComponent<SpriteRenderer>();
-        renderer.sprite = Host.Asset<Sprite>(art);
+        renderer.sprite = art == null ? null : Host.Asset<Sprite>(art);
         renderer.sortingOrder = order;
-        return go;
+        return renderer;
     }
 
     static SpriteRenderer Segment(string name, string art, int order, GameObject parent, float x)
     {
         GameObject go = Child(name, parent);
         go.transform.localPosition = new Vector3(x, 0, 0);
-        var renderer = go.AddComponent<SpriteRenderer>();
-        renderer.sprite = art == null ? null : Host.Asset<Sprite>(art);
-        renderer.sortingOrder = order;
-        return renderer;
+        return Dress(go, art, order);
     }
 
     static GameObject Child(string name, GameObject parent)
