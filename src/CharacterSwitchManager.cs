@@ -76,8 +76,8 @@ public class CharacterSwitchManager : MonoBehaviour
         {
             if (GetNumberKeyPressed(i + 2) && i < controllableNPCs.Count)
             {
-                SwitchToCharacter(controllableNPCs[i]);
                 currentIndex = i + 1;
+                SwitchToCharacter(controllableNPCs[i]);
             }
         }
     }

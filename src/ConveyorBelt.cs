@@ -76,7 +76,7 @@ public class ConveyorBelt : Block
                 for (int i = 0; i < length; i++)
                 {
                     SpriteRenderer belt = Instantiate(horizontalBelt2, transform);
-                    belt.transform.localPosition = new Vector2((i + 1), 0);
+                    belt.transform.localPosition = new Vector2(-(i + 1), 0);
                     belt.gameObject.SetActive(true);
                     beltSprites.Add(belt);
                 }
@@ -99,7 +99,7 @@ public class ConveyorBelt : Block
                 for (int i = 0; i < length; i++)
                 {
                     SpriteRenderer belt = Instantiate(verticalBelt2, transform);
-                    belt.transform.localPosition = new Vector2(0, (i + 1));
+                    belt.transform.localPosition = new Vector2(0, -(i + 1));
                     belt.gameObject.SetActive(true);
                     beltSprites.Add(belt);
                 }

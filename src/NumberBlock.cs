@@ -23,7 +23,6 @@ public class NumberBlock : Block
     {
         base.Start();
 
-        isMovable = true;
         blockType = BlockType.Number;
     }
 

@@ -215,6 +215,12 @@ public class JobTests : GameTest
         Assert.Equal(Cell(1, 3), Player.GridPosition);
         Assert.Equal(Cell(1, 4), Carried);
         Assert.True(Field<Material>(BlockAt(1, 1), "beltMaterial").GetVector("_ScrollOffset").y < 0);
+
+        level = Levels.Puzzle("Left", "#####", "#@.B#", "#####");
+        Levels.Block(level, Cell(3, 1)).conveyorDirection = Vector2Int.left;
+        Levels.Block(level, Cell(3, 1)).conveyorLength = 2;
+        Play(level);
+        Assert.Contains("@ < B ", Host.Draw());
     }
 
     [Fact]

@@ -61,9 +61,15 @@ public class RuleTests : GameTest
             Assert.True(Logged(message), row);
         }
 
-        Play(Levels.Puzzle("Fixed", "#####", "#@=.#", "#####"));
-        Keys("d");
-        Assert.Equal(Cell(1, 1), Player.GridPosition);
+        PuzzleLevelData fixedNumber = Levels.Puzzle("FixedNumber", "#####", "#@1.#", "#####");
+        Levels.Block(fixedNumber, Cell(2, 1)).isMovable = false;
+        foreach (PuzzleLevelData level in new[] { Levels.Puzzle("Fixed", "#####", "#@=.#", "#####"), fixedNumber })
+        {
+            Play(level);
+            Keys("d");
+            Assert.Equal(Cell(1, 1), Player.GridPosition);
+            Assert.NotNull(BlockAt(2, 1));
+        }
 
         Play(Levels.Puzzle("NpcPush", "#######", "#?@NT.#", "#######"));
         Keys("space space d");
