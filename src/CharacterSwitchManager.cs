@@ -62,7 +62,7 @@ public class CharacterSwitchManager : MonoBehaviour
     void Update()
     {
         // 숫자키 1: 플레이어
-        if (Keyboard.current.digit1Key.wasPressedThisFrame)
+        if (Keyboard.current != null && Keyboard.current.digit1Key.wasPressedThisFrame)
         {
             if (player != null)
             {
@@ -207,6 +207,10 @@ public class CharacterSwitchManager : MonoBehaviour
     /// </summary>
     public void ClearAllNPCs()
     {
+        foreach (var npc in controllableNPCs)
+        {
+            npc.SetInputEnabled(false);
+        }
         controllableNPCs.Clear();
 
         // 플레이어로 복귀

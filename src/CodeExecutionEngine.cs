@@ -17,6 +17,7 @@ public class CodeExecutionEngine : MonoBehaviour
 
     public static CodeExecutionEngine Instance { get; private set; }
     public bool runLogic = false;
+    private int runningCount = 0;  // 실행 중인 코드 블록 수
 
     private void Awake()
     {
@@ -325,6 +326,7 @@ public class CodeExecutionEngine : MonoBehaviour
 
     private System.Collections.IEnumerator ExecuteCodeBlockFunction(CodeBlock codeBlock, int cnt)
     {
+        runningCount++;
         runLogic = true;
         for (int i = 0; i < cnt; i++)
         {
@@ -338,7 +340,10 @@ public class CodeExecutionEngine : MonoBehaviour
             }
             foreach (ConveyorBelt belt in codeBlock.linkedConveyors)
             {
-                co.Add(StartCoroutine(belt.MoveObjects(1)));
+                if (belt != null)
+                {
+                    co.Add(StartCoroutine(belt.MoveObjects(1)));
+                }
             }
             foreach (Coroutine cb in co)
             {
@@ -346,7 +351,7 @@ public class CodeExecutionEngine : MonoBehaviour
             }
 
         }
-        runLogic = false;
+        runLogic = --runningCount > 0;
     }
     private NPC GetNPCAtPosition(Vector2Int pos)
     {

@@ -107,7 +107,7 @@ public class ConveyorBelt : Block
         }
         if (enableScrollAnimation)
         {
-            beltMaterial = new Material(horizontalBelt.material);
+            beltMaterial = new Material(horizontalBelt.sharedMaterial);
             if (beltMaterial.mainTexture != null)
             {
                 beltMaterial.mainTexture.wrapMode = TextureWrapMode.Repeat;
@@ -136,6 +136,11 @@ public class ConveyorBelt : Block
             offset.y -=  scrollSpeed * direction.y * Time.deltaTime ;
 
         beltMaterial.SetVector("_ScrollOffset", offset);
+    }
+
+    private void OnDestroy()
+    {
+        if (beltMaterial != null) Destroy(beltMaterial);
     }
 
     public IEnumerator MoveObjects(int times)
@@ -195,7 +200,7 @@ public class ConveyorBelt : Block
             }
 
             Block blockAtLast = GridManager.Instance.GetBlockAtPosition(lastPos);
-            if (blockAtLast != null && blockAtLast != this)
+            if (blockAtLast != null && blockAtLast != this && blocksOnBelt.Contains(blockAtLast))
             {
                 Vector2Int repeatPos = GridPosition + direction;
                 blockAtLast.SetPostion(repeatPos);

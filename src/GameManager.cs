@@ -208,7 +208,7 @@ public class GameManager : MonoBehaviour
     {
         if (player != null)
         {
-            Destroy(player.gameObject);
+            DestroyImmediate(player.gameObject);
             player = null;
         }
 
@@ -216,7 +216,7 @@ public class GameManager : MonoBehaviour
         {
             if (box != null)
             {
-                Destroy(box.gameObject);
+                DestroyImmediate(box.gameObject);
             }
         }
         boxes.Clear();
@@ -226,7 +226,7 @@ public class GameManager : MonoBehaviour
         {
             if (block != null)
             {
-                Destroy(block.gameObject);
+                DestroyImmediate(block.gameObject);
             }
         }
 
@@ -235,7 +235,7 @@ public class GameManager : MonoBehaviour
         {
             if (item != null)
             {
-                Destroy(item.gameObject);
+                DestroyImmediate(item.gameObject);
             }
         }
 
@@ -244,7 +244,7 @@ public class GameManager : MonoBehaviour
         {
             if (npc != null)
             {
-                Destroy(npc.gameObject);
+                DestroyImmediate(npc.gameObject);
             }
         }
 
@@ -310,11 +310,11 @@ public class GameManager : MonoBehaviour
             return;
         }
 
-        string[] lines = mapText.Trim().Split('\n');
+        string[] lines = mapText.TrimEnd().Split('\n');
 
         for (int y = 0; y < lines.Length; y++)
         {
-            string line = lines[y].Trim();
+            string line = lines[y].TrimEnd();
 
             for (int x = 0; x < line.Length; x++)
             {

@@ -87,7 +87,7 @@ public class GridDiagnostics : MonoBehaviour
         {
             Debug.Log($"<color=orange>Grid와 Tilemap의 Cell Center가 일치하지 않습니다!</color>");
             
-            if (grid.cellSize != Vector3.one)
+            if (grid.cellSize != new Vector3(1, 1, 0))
             {
                 Debug.Log($"  → Grid Cell Size를 (1, 1, 0)으로 변경하세요. 현재: {grid.cellSize}");
             }

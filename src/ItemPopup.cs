@@ -63,6 +63,8 @@ public class ItemPopup : MonoBehaviour
 
     public void Close()
     {
+        canvasGroup.DOKill();
+        popupWindow.DOKill();
         canvasGroup.DOFade(0, 0.2f)
             .SetUpdate(true);
         popupWindow.DOScale(0, 0.2f).SetEase(Ease.InBack)

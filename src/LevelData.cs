@@ -28,14 +28,14 @@ public class LevelData : ScriptableObject
     /// </summary>
     public int GetWidth()
     {
-        string[] lines = levelMapText.Trim().Split('\n');
+        string[] lines = levelMapText.TrimEnd().Split('\n');
         if (lines.Length == 0)
             return 0;
 
         int maxWidth = 0;
         foreach (string line in lines)
         {
-            maxWidth = Mathf.Max(maxWidth, line.Trim().Length);
+            maxWidth = Mathf.Max(maxWidth, line.TrimEnd().Length);
         }
         return maxWidth;
     }

@@ -176,6 +176,14 @@ public class NPC : MovableObject
             return false;
         }
 
+        // 블록 뒤에 플레이어가 있으면 밀 수 없음
+        Character player = FindAnyObjectByType<Character>();
+        if (player != null && player.GridPosition == blockTargetPos)
+        {
+            Debug.Log("<color=orange>플레이어 때문에 밀 수 없습니다!</color>");
+            return false;
+        }
+
         StartCoroutine(MoveWithBlock(direction, block, blockTargetPos));
         return true;
     }

@@ -32,7 +32,10 @@ public class RunButton : MonoBehaviour
         set
         {
             gridPosition = value;
-            SyncPositionToGrid();
+            if (GridManager.Instance != null)
+            {
+                transform.position = GridManager.Instance.GridToWorld(gridPosition);
+            }
         }
     }
 

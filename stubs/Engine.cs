@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine core (UnityEngine): objects, components, the scene, Instantiate /
-// Destroy, the message loop (Awake, Start, Update, LateUpdate, triggers), coroutines, time, logging.
+// Destroy, the message loop (Awake, Start, Update, LateUpdate, OnDestroy, triggers), coroutines, time, logging.
 // Only the members that src/ and play/ call; the host drives it through Stubs.Host.
 using System;
 using System.Collections;
@@ -38,7 +38,11 @@ namespace UnityEngine
         public static void Destroy(Object obj)
         {
             if (obj is GameObject go) Engine.DestroyTree(go);
+            else if (obj is Material) obj.destroyed = true;
         }
+
+        // Destroy here is already at once.
+        public static void DestroyImmediate(Object obj) => Destroy(obj);
 
         public static void DontDestroyOnLoad(Object target)
         {
@@ -318,6 +322,7 @@ namespace UnityEngine
             if (go.destroyed) return;
             foreach (Transform child in go.transform.children.ToList()) DestroyTree(child.gameObject);
             go.transform.parent?.children.Remove(go.transform);
+            foreach (MonoBehaviour b in go.components.OfType<MonoBehaviour>()) if (b.awoken) Send(b, "OnDestroy");
             go.destroyed = true;
             foreach (Component c in go.components) c.destroyed = true;
             scene.Remove(go);

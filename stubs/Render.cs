@@ -45,6 +45,7 @@ namespace UnityEngine
     {
         public bool enabled = true;
         public Material material;
+        public Material sharedMaterial => material;
         public int sortingOrder;
     }
 

@@ -75,10 +75,12 @@ public class JobTests : GameTest
         GameManager.Instance.CheckVictoryCondition();
         Assert.Equal(GameManager.GameState.Playing, GameManager.Instance.CurrentState);
 
-        Host.Set(level, "levelMapText", "#####\n#@O.#\n#####");
+        Host.Set(level, "levelMapText", "  ###\n  #@O#\n  ###");
+        Assert.Equal(6, level.GetWidth());
         GameManager.Instance.LoadLevel(level);
         Host.Frame();
         box = GameManager.Instance.GetAllBoxes().Single();
+        Assert.Equal(Cell(3, 1), Player.GridPosition);
         Assert.True(box.IsOnGoal);
         Assert.Equal(new Color(0.5f, 1f, 0.5f), box.GetComponent<SpriteRenderer>().color);
         GameManager.Instance.CheckVictoryCondition();
@@ -154,6 +156,10 @@ public class JobTests : GameTest
         Assert.Contains("[Portrait2] <i>", screen);
         Assert.Contains("[Selected2] <>>", screen);
         Assert.DoesNotContain("[Selected1]", screen);
+
+        CharacterSwitchManager.Instance.ClearAllNPCs();
+        Assert.False(npc.GetInputEnabled());
+        Assert.True(Player.GetInputEnabled());
     }
 
     [Fact]
@@ -174,6 +180,10 @@ public class JobTests : GameTest
 
         Assert.Equal(Cell(4, 4), Carried);
         Assert.Equal(2, Played("Belt"));
+
+        Object.FindAnyObjectByType<RunButton>().GridPosition = Cell(4, 1);
+        Keys("d space");
+        Assert.Equal(4, Played("Belt"));
     }
 
     [Fact]

@@ -75,6 +75,12 @@ public class RuleTests : GameTest
         Keys("space space d");
         Assert.Equal(Cell(4, 1), NpcAt(4, 1).GridPosition);
         Assert.IsType<TrueBlock>(BlockAt(5, 1));
+
+        Play(Levels.Puzzle("NpcPushOntoPlayer", "#####", "#@TN#", "#####"));
+        NpcAt(3, 1).ApplyItem(ItemType.IfStatement);
+        Keys("a");
+        Assert.IsType<TrueBlock>(BlockAt(2, 1));
+        Assert.True(Logged("플레이어 때문에 밀 수 없습니다!"));
     }
 
     [Fact]
@@ -124,6 +130,15 @@ public class RuleTests : GameTest
         Click("RUN");
         Assert.Equal(Cell(2, 3), Carried);
         Assert.IsType<HeavyBlock>(BlockAt(2, 3));
+
+        level = Levels.Puzzle("WrapOnlyCarried", "#######", "#B...T#", "#.CT..#", "#.N...#", "#######");
+        Levels.Link(level, Cell(2, 2), conveyor: Cell(1, 3));
+        Play(level);
+        NpcAt(2, 1).ApplyItem(ItemType.IfStatement);
+        Host.Set(BlockAt(1, 3), "isReapeat", true);
+        Click("RUN");
+        Assert.IsType<TrueBlock>(BlockAt(5, 3));
+        Assert.Null(BlockAt(2, 3));
     }
 
     [Fact]
