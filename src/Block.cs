@@ -50,7 +50,7 @@ public abstract class Block : MonoBehaviour
         }
     }
     
-    public void SetPostion(Vector2Int targetGridPos)
+    public void SetPosition(Vector2Int targetGridPos)
     {
         if (GridManager.Instance != null)
         {

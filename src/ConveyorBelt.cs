@@ -194,7 +194,7 @@ public class ConveyorBelt : Block
                 if (obj.GridPosition == lastPos)
                 {
                     Vector2Int repeatPos = GridPosition + direction;
-                    obj.SetPostion(repeatPos);
+                    obj.SetPosition(repeatPos);
                     break;
                 }
             }
@@ -203,7 +203,7 @@ public class ConveyorBelt : Block
             if (blockAtLast != null && blockAtLast != this && blocksOnBelt.Contains(blockAtLast))
             {
                 Vector2Int repeatPos = GridPosition + direction;
-                blockAtLast.SetPostion(repeatPos);
+                blockAtLast.SetPosition(repeatPos);
             }
         }
 

@@ -28,7 +28,7 @@ public abstract class MovableObject : MonoBehaviour
         SyncPositionToGrid();
     }
 
-    public void SetPostion(Vector2Int targetGridPos)
+    public void SetPosition(Vector2Int targetGridPos)
     {
         // 오브젝트 매니저에 위치 업데이트 알림
         if (MoveableObjManager.Instance != null)
