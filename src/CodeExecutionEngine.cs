@@ -68,7 +68,7 @@ public class CodeExecutionEngine : MonoBehaviour
 
         CodeBlock[] codeBlocks = FindObjectsByType<CodeBlock>(FindObjectsSortMode.None);
 
-        bool isError = true;
+        bool isSuccess = true;
         if (codeBlocks.Length == 0)
         {
             Debug.LogWarning("<color=orange>코드 블록이 없습니다!</color>");
@@ -78,10 +78,10 @@ public class CodeExecutionEngine : MonoBehaviour
 
         foreach (var block in codeBlocks)
         {
-            if (ValidateAndExecute(block) == false) isError = false;
+            if (ValidateAndExecute(block) == false) isSuccess = false;
         }
 
-        if (isError)
+        if (isSuccess)
         {
             Debug.Log("<color=green>=== 모든 코드 실행 성공! ===</color>");
             UIManager.Instance.CompileSuccessEffect();
@@ -92,7 +92,7 @@ public class CodeExecutionEngine : MonoBehaviour
             UIManager.Instance.CompileErrorEffect();
 
         }
-        return isError;
+        return isSuccess;
 
     }
 
