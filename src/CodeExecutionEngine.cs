@@ -320,7 +320,7 @@ public class CodeExecutionEngine : MonoBehaviour
 
     private bool ExecuteForStatement(CodeBlock codeBlock, int repeatCount)
     {
-        StartCoroutine(ExecuteCodeBlockFunction(codeBlock, (int)repeatCount));
+        StartCoroutine(ExecuteCodeBlockFunction(codeBlock, repeatCount));
         return true;
     }
 

@@ -78,8 +78,6 @@ public abstract class MovableObject : MonoBehaviour
     {
         if (GridManager.Instance != null)
         {
-            GridManager.Instance.WorldToGrid(transform.position);
-
             // 월드 좌표도 그리드 중심에 맞춤
             transform.position = GridManager.Instance.GridToWorld(GridPosition);
             OriginalPos = GridPosition;

@@ -131,8 +131,7 @@ public class RunButton : MonoBehaviour
         if (GridManager.Instance != null)
         {
             // 현재 월드 좌표를 그리드 좌표로 변환하여 저장 (Scene에 배치된 경우)
-            Vector2Int pos = GridManager.Instance.WorldToGrid(transform.position);
-            gridPosition = pos;
+            gridPosition = GridManager.Instance.WorldToGrid(transform.position);
 
             // 그리드 좌표를 월드 좌표로 변환하여 위치 설정
             transform.position = GridManager.Instance.GridToWorld(gridPosition);

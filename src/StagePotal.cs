@@ -54,7 +54,7 @@ public class StagePotal : MonoBehaviour
             
         }
         
-        CharacterSwitchManager.Instance.SetPlayer(CharacterSwitchManager.Instance.player);;
+        CharacterSwitchManager.Instance.SetPlayer(CharacterSwitchManager.Instance.player);
 
         Debug.Log($"<color=orange>{_targetInPortal.name}에 의해 포탈 작동 완료</color>");
         stageReset.isRun = false;
